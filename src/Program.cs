@@ -54,7 +54,7 @@ namespace StackLevelCheckSn8c
                     string currentFuctionName = match.Groups[2].Value;
                     // The name is lowercased so any casing of an "isr" suffix counts as an
                     // interrupt handler.
-                    if (currentFuctionName.ToLower().EndsWith("isr", StringComparison.Ordinal))
+                    if (currentFuctionName.ToLowerInvariant().EndsWith("isr", StringComparison.Ordinal))
                     {
                         if (currentStackLevel > intMaxStackLevel)
                         {

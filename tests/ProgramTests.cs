@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Xunit;
@@ -47,6 +48,19 @@ namespace StackLevelCheckSn8c.Tests
             (code, output) = Run(prj, "7");
             Assert.Equal(-1, code);
             Assert.Contains("Error:Stack Level Overflow,Max Stack Level:7, Current Stack Level:8", output);
+
+            // Under a Turkish culture an uppercase "I" lowercases to a dotless one.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
+            try
+            {
+                (code, output) = Run(prj, "8");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Contains("Used:8", output);
         }
 
         [Fact]
