@@ -51,10 +51,10 @@ namespace StackLevelCheckSn8c
                 {
                     int currentStackLevel = 0;
                     int.TryParse(match.Groups[1].Value, out currentStackLevel);
-                    string currentFuctionName = match.Groups[2].Value;
+                    string currentFunctionName = match.Groups[2].Value;
                     // The name is lowercased so any casing of an "isr" suffix counts as an
                     // interrupt handler.
-                    if (currentFuctionName.ToLowerInvariant().EndsWith("isr", StringComparison.Ordinal))
+                    if (currentFunctionName.ToLowerInvariant().EndsWith("isr", StringComparison.Ordinal))
                     {
                         if (currentStackLevel > intMaxStackLevel)
                         {
