@@ -36,7 +36,7 @@ namespace StackLevelCheckSn8c
         private static int GetStackLevel(string prjPath)
         {
             int mainMaxStackLevel = 0;//主程式的
-            int intMaxStackLevel = 0;//中断程式的
+            int interruptMaxStackLevel = 0;//中断程式的
             // The map file sits next to the project file with its extension replaced, e.g. "x.prj"
             // becomes "x.map". A missing file throws.
             StreamReader reader = new StreamReader(Path.ChangeExtension(prjPath, ".map"));
@@ -56,9 +56,9 @@ namespace StackLevelCheckSn8c
                     // interrupt handler.
                     if (currentFunctionName.ToLowerInvariant().EndsWith("isr", StringComparison.Ordinal))
                     {
-                        if (currentStackLevel > intMaxStackLevel)
+                        if (currentStackLevel > interruptMaxStackLevel)
                         {
-                            intMaxStackLevel = currentStackLevel;
+                            interruptMaxStackLevel = currentStackLevel;
                         }
                     }
                     else
@@ -73,7 +73,7 @@ namespace StackLevelCheckSn8c
             reader.Close();
             // An interrupt can arrive while main is at its deepest call, so the worst case is the
             // sum of the two. For example, main 3 plus interrupt 2 gives 5.
-            return mainMaxStackLevel + intMaxStackLevel;
+            return mainMaxStackLevel + interruptMaxStackLevel;
         }
     }
 }
